@@ -148,21 +148,21 @@ namespace eventDecoderApp
 
                 if (m_Config.HaveBaseXml == false)
                 {
-                    filename = assemblyLoc + "\\" + m_Config.BaseXmlFilename;
+                    filename = Path.Combine(assemblyLoc, m_Config.BaseXmlFilename);
                 }
                 m_Config.BaseXmlFile.Load(filename);
 
                 filename = m_Config.EventXmlFilename;
                 if (m_Config.HaveEventXml == false)
                 {
-                    filename = assemblyLoc + "\\" + m_Config.EventXmlFilename;
+                    filename = Path.Combine(assemblyLoc, m_Config.EventXmlFilename);
                 }
                 m_Config.EventXmlFile.Load(filename);
 
                 filename = m_Config.Logs2DecodeXmlFilename;
                 if (m_Config.HaveLogs2DecodeXml == false)
                 {
-                    filename = assemblyLoc + "\\" + m_Config.Logs2DecodeXmlFilename;
+                    filename = Path.Combine(assemblyLoc, m_Config.Logs2DecodeXmlFilename);
                 }
                 m_Config.Logs2DecodeXmlFile.Load(filename);
 
