@@ -40,6 +40,11 @@ namespace eventDecoderApp
 
         public Config m_Config;
 
+        /// <summary>
+        /// Added to the trace source by Main when tracing is enabled.
+        /// </summary>
+        private ConsoleTraceListener m_ConsoleListener;
+
         public BaseComponentManager bcMgr = new BaseComponentManager();
         public EventComponentManager ecMgr = new EventComponentManager();
         public LogsToDecodeManager ldMgr = new LogsToDecodeManager();
@@ -55,11 +60,12 @@ namespace eventDecoderApp
 
             // Create Trace Listeners
             TextWriterTraceListener myListener = new TextWriterTraceListener(@"myListener.log");
-            // This listener is set up but never added to the source, so Verbose trace output does
-            // not reach the console.
+            // This listener is added to the source only when tracing is enabled, which Main checks,
+            // since the arguments are parsed after this constructor runs.
             ConsoleTraceListener consoleListener = new ConsoleTraceListener(false);
             consoleListener.Filter = new EventTypeFilter(SourceLevels.Verbose);
             consoleListener.Name = "console";
+            m_ConsoleListener = consoleListener;
 
             myListener.Filter = new EventTypeFilter(SourceLevels.Error);
 
@@ -75,6 +81,11 @@ namespace eventDecoderApp
         public EDStatus Main()
         {
             EDStatus status;
+
+            if (m_Config.EnableTracing == true)
+            {
+                m_TraceSource.Listeners.Add(m_ConsoleListener);
+            }
 
             status = Initialize();
             if (status != EDStatus.Success)
@@ -123,13 +134,17 @@ namespace eventDecoderApp
         }
 
         /// <summary>
-        /// Only the output writer is closed here; the error writer is left open.
+        /// Closes the output and error writers, so that what they hold reaches their files.
         /// </summary>
         public void CloseOutput()
         {
             if (m_Config.outputFileWriter != null)
             {
                 m_Config.outputFileWriter.Close();
+            }
+            if (m_Config.errorFileWriter != null)
+            {
+                m_Config.errorFileWriter.Close();
             }
         }
 
@@ -188,31 +203,31 @@ namespace eventDecoderApp
 
 
         /// <summary>
-        /// Always validates the copies next to the executable, even when other paths were
-        /// configured for decoding. Each schema is the XML file's name with the extension changed
-        /// to .xsd.
+        /// Validates the files that Initialize loaded, named on the command line or next to the
+        /// executable. Each schema is looked up next to the executable, under the XML file's name
+        /// with the extension changed to .xsd.
         /// </summary>
         private EDStatus ValidateXmlFiles()
         {
             String assemblyLoc = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            String xmlFile     = assemblyLoc + "\\" + m_Config.BaseXmlFilename;
-            String schemaFile  = assemblyLoc + "\\" + Path.GetFileNameWithoutExtension(m_Config.BaseXmlFilename) + ".xsd";
+            String xmlFile     = m_Config.BaseXmlFile.BaseURI;
+            String schemaFile  = Path.Combine(assemblyLoc, Path.GetFileNameWithoutExtension(m_Config.BaseXmlFilename) + ".xsd");
 
             WriteToOutput("Validating BaseComponents XML file...");
             ValidateXmlFile(xmlFile, schemaFile);
             WriteToOutput("Validation Complete.");
 
 
-            xmlFile = assemblyLoc + "\\" + m_Config.EventXmlFilename;
-            schemaFile = assemblyLoc + "\\" + Path.GetFileNameWithoutExtension(m_Config.EventXmlFilename) + ".xsd";
+            xmlFile = m_Config.EventXmlFile.BaseURI;
+            schemaFile = Path.Combine(assemblyLoc, Path.GetFileNameWithoutExtension(m_Config.EventXmlFilename) + ".xsd");
           
             WriteToOutput("Validating EventComponents XML file...");
             ValidateXmlFile(xmlFile, schemaFile);
             WriteToOutput("Validation Complete.");
 
 
-            xmlFile = assemblyLoc + "\\" + m_Config.Logs2DecodeXmlFilename;
-            schemaFile = assemblyLoc + "\\" + Path.GetFileNameWithoutExtension(m_Config.Logs2DecodeXmlFilename) + ".xsd";
+            xmlFile = m_Config.Logs2DecodeXmlFile.BaseURI;
+            schemaFile = Path.Combine(assemblyLoc, Path.GetFileNameWithoutExtension(m_Config.Logs2DecodeXmlFilename) + ".xsd");
 
             WriteToOutput("Validating LogsToDecode XML file...");
             ValidateXmlFile(xmlFile, schemaFile);
@@ -273,6 +288,7 @@ namespace eventDecoderApp
                 Console.WriteLine("Writing component summary info.  Please wait...");
                 bcMgr.BaseComponentDumpSummary(this);
                 ecMgr.EventComponentDumpSummary(this);
+                ldMgr.LogsToDecodeDumpSummary();
             }
 
 

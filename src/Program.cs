@@ -35,8 +35,9 @@ namespace eventDecoderApp
 
             // The formatter reads the settings that the argument parser stored in its
             // configuration. Its returned status is not checked, so the process exits the same way
-            // whatever it reports.
+            // whatever it reports; the output and error files are closed however it ended.
             retVal = m_EventFormatter.Main();           
+            m_EventFormatter.CloseOutput();
             return;
 
         }
