@@ -60,8 +60,7 @@ namespace eventDecoderApp
 
         private static TraceSource m_TraceSource = new TraceSource("EventDecoderApp");
         /// <summary>
-        /// Keyed by ComponentId followed directly by Version with no separator, so "AB"+"1" and
-        /// "A"+"B1" give the same key "AB1".
+        /// Keyed by ComponentId and Version joined by ';', e.g. "AB;1".
         /// </summary>
         Dictionary<string, BaseComponent> m_BaseComponentList = new Dictionary<string, BaseComponent>();
 
@@ -76,7 +75,7 @@ namespace eventDecoderApp
         /// </summary>
         public BaseComponent GetComponentByName(string ComponentName, string Version)
         {
-            string key = string.Format("{0}{1}", ComponentName, Version);
+            string key = string.Format("{0};{1}", ComponentName, Version);
             BaseComponent foundComponent = null;
 
             if (!m_BaseComponentList.TryGetValue(key, out foundComponent))
@@ -180,6 +179,11 @@ namespace eventDecoderApp
                         m_TraceSource.TraceEvent(TraceEventType.Error, 0, "ParseBCNode EXCEPTION: {0}", ex.Message);
                         return EDStatus.Error;
                     }
+                    catch (ArgumentException ex)
+                    {
+                        m_TraceSource.TraceEvent(TraceEventType.Error, 0, "ParseBCNode EXCEPTION: {0}", ex.Message);
+                        return EDStatus.Error;
+                    }
 
                     break;
                 case "bc:Fields":
@@ -265,13 +269,13 @@ namespace eventDecoderApp
             }
             newBaseComponent.Version = foundAttr.Value;
 
-            string key = string.Format("{0}{1}", newBaseComponent.ComponentId,
+            string key = string.Format("{0};{1}", newBaseComponent.ComponentId,
                 newBaseComponent.Version);
 
             m_TraceSource.TraceEvent(TraceEventType.Information, 0, "NewBCType: {0}-{1}",
                 newBaseComponent.ComponentId, newBaseComponent.Version);
             // Dictionary.Add throws ArgumentException when a definition repeats an Id and Version
-            // pair; ParseBCNode does not catch that.
+            // pair; ParseBCNode turns that into an error status.
             m_BaseComponentList.Add(key, newBaseComponent);
             m_TraceSource.TraceEvent(TraceEventType.Verbose, 0, "NewBCType: End");
 

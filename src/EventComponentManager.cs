@@ -29,8 +29,7 @@ namespace eventDecoderApp
     {
         private static TraceSource m_TraceSource = new TraceSource("EventDecoderApp");
         /// <summary>
-        /// Keyed by EventId, Source and Version joined without a separator, e.g. "12"+"App"+"2"
-        /// gives "12App2"; differently split values can collide.
+        /// Keyed by EventId, Source and Version joined by ';', e.g. "12;App;2".
         /// </summary>
         Dictionary<string, EventComponent> m_EventComponentList = new Dictionary<string, EventComponent>();
         
@@ -41,7 +40,7 @@ namespace eventDecoderApp
 
         public EventComponent GetComponentById(string EventId, string EventSrc, string EventVersion)
         {
-            string key = string.Format("{0}{1}{2}", EventId, EventSrc, EventVersion);
+            string key = string.Format("{0};{1};{2}", EventId, EventSrc, EventVersion);
             EventComponent foundComponent = null;
 
             if (!m_EventComponentList.TryGetValue(key, out foundComponent))
@@ -141,10 +140,10 @@ namespace eventDecoderApp
             }
             newEvent.Source = foundAttr.Value;
 
-            string key = string.Format("{0}{1}{2}", newEvent.EventId,
+            string key = string.Format("{0};{1};{2}", newEvent.EventId,
                 newEvent.Source, newEvent.Version);
 
-            // Throws ArgumentException on a repeated key; ParseECNode does not catch it.
+            // Throws ArgumentException on a repeated key; ParseECNode turns it into an error status.
             m_EventComponentList.Add(key, newEvent);
 
             m_TraceSource.TraceEvent(TraceEventType.Verbose, 0, "NewECEvent: End");
@@ -169,6 +168,11 @@ namespace eventDecoderApp
                         newEventComp = NewECEvent(Node);
                     }
                     catch (EventComponentAttributeNotFoundException ex)
+                    {
+                        m_TraceSource.TraceEvent(TraceEventType.Error, 0, "ParseECNode EXCEPTION: {0}", ex.Message);
+                        return EDStatus.Error;
+                    }
+                    catch (ArgumentException ex)
                     {
                         m_TraceSource.TraceEvent(TraceEventType.Error, 0, "ParseECNode EXCEPTION: {0}", ex.Message);
                         return EDStatus.Error;

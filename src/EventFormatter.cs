@@ -251,9 +251,10 @@ namespace eventDecoderApp
             }
             settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler (ValidationCallback);
 
-            XmlReader reader = XmlReader.Create(XmlFile, settings);
-
-            while (reader.Read());
+            using (XmlReader reader = XmlReader.Create(XmlFile, settings))
+            {
+                while (reader.Read());
+            }
 
             return EDStatus.Success;
 
@@ -333,9 +334,9 @@ namespace eventDecoderApp
                         propsCount = ev.Properties.Count();
                         entry = ev.Properties[propsCount - 1];
                         evtLogData = ByteArrayToString((byte[])entry.Value).ToUpper();
-                        // A System event gets version 1 only when it has no Version value;
-                        // otherwise it gets 0.
-                        version = ev.Version == null ? 1 : 0;
+                        // Event definitions are keyed from version 1, so a System event with no
+                        // Version value, or version 0, is looked up as 1.
+                        version = (ev.Version == null || ev.Version == 0) ? 1 : (int)(ev.Version);
                     }
                     else
                     {
@@ -442,7 +443,7 @@ namespace eventDecoderApp
                                 string findField = String.Format("%{0}", i);
                                 // Insertion %i is replaced only if property i - 1 exists and is
                                 // not the last one, because the last property holds the raw data.
-                                if (MessageText.Contains(findField) && i <= (propsCount-1))
+                                if (MessageText != null && MessageText.Contains(findField) && i <= (propsCount-1))
                                 {
                                     try
                                     {
@@ -549,11 +550,11 @@ namespace eventDecoderApp
                                 if (bc == null)
                                 {
                                     m_FormattedEventLog.AppendFormat(",>>>ERROR: ComponentNotFound({0};{1}) <<<,", bcVersion, bcLength);
-                                    // Skips an unknown component using its stated length. That
-                                    // length is added straight to a hex-character offset, so it
-                                    // only lines up if it is already counted in hex characters.
-                                    Int32 fromBase = Convert.ToInt32(bcLength, 10);
-                                    m_EvtDataOffset += fromBase;
+                                    // Skips an unknown component using its stated length in
+                                    // bytes, two hex characters each. A System event's components
+                                    // state no length, so nothing is skipped there.
+                                    Int32 fromBase = String.IsNullOrEmpty(bcLength) ? 0 : Convert.ToInt32(bcLength, 10);
+                                    m_EvtDataOffset += fromBase * 2;
                                     continue;
                                 }
                                 else if (bc.SubType == BCSubType.BCField)
@@ -562,13 +563,23 @@ namespace eventDecoderApp
                                 }
                                 else if (bc.SubType == BCSubType.BCComponent)
                                 {
+                                    int componentStart = m_EvtDataOffset;
                                     foreach (BCSubComponent subBc in bc.m_ComponentList)
                                     {
 
                                         // Each sub-component is looked up by its own name and
-                                        // version. If a lookup returns null, the next line fails
-                                        // on that null.
+                                        // version. One that is not found ends the composite, whose
+                                        // rest is skipped using its stated length, if it has one.
                                         bc = bcMgr.GetComponentByName(subBc.Name, subBc.Version);
+                                        if (bc == null)
+                                        {
+                                            m_FormattedEventLog.AppendFormat(",>>>ERROR: ComponentNotFound({0};) <<<,", subBc.Version);
+                                            if (!String.IsNullOrEmpty(bcLength))
+                                            {
+                                                m_EvtDataOffset = componentStart + Convert.ToInt32(bcLength, 10) * 2;
+                                            }
+                                            break;
+                                        }
 
                                         DumpDsmComponent(bc, evtLogData);
                                     }
@@ -760,9 +771,9 @@ namespace eventDecoderApp
                     int iWChar = 0;
                     while (iWChar < FieldWChars.Length)
                     {
-                        // Each UTF-16 character is 4 hex digits and is parsed as written, without
-                        // reversing the byte order.
-                        FormattedData = FormattedData + (char)Int16.Parse(FieldWChars.Substring(iWChar, 4), System.Globalization.NumberStyles.AllowHexSpecifier);
+                        // Each UTF-16 character is 4 hex digits in little-endian order, so its two
+                        // bytes are swapped before it is parsed.
+                        FormattedData = FormattedData + (char)Int16.Parse(FieldWChars.Substring(iWChar + 2, 2) + FieldWChars.Substring(iWChar, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
                         iWChar = iWChar + 4;
                     }
 

@@ -76,13 +76,13 @@ namespace eventDecoderApp
             {
                 case "ld:Log":
                     // A new ld:Log ends the previous one, whose collected path and provider are
-                    // written out and then reset before the id is increased.
+                    // written out when both are set, and then reset before the id is increased.
                     if ((m_CurrentQueryId != 0) && (m_CurrentPath != null) && (m_CurrentProvider != null))
                     {
                         WriteEventQueryEntry();
-                        m_CurrentPath = null;
-                        m_CurrentProvider = null;
                     }
+                    m_CurrentPath = null;
+                    m_CurrentProvider = null;
                     // Query ids start at 1, so an id of 0 means no ld:Log has been seen yet.
                     m_CurrentQueryId++;
                     break;

@@ -5,7 +5,8 @@ namespace eventDecoderApp.Tests
 {
     /// <summary>
     /// Jobs 4, 5, 6, 11 and 12: decoding the sample logs with the shipped definition files, with
-    /// named files, into an output file, and the errors of missing files and bad logs. The
+    /// named files, into an output file, and the errors of undefined components, missing files
+    /// and bad logs. The
     /// expected values are worked out by hand from the hex in stubs/logs.
     /// </summary>
     public class DecodeTests
@@ -19,9 +20,10 @@ namespace eventDecoderApp.Tests
             + "MajorFunctionCode,0F,RetryCount,00,DumpDataSize,0,NumberOfStrings,1,StringOffset,40,EventCategory,0,ErrorCode,80040020,UniqueErrorValue,00000002,FinalStatus,00000000,"
             + "SequenceNumber,43,IoControlCode,00000000,DeviceOffset,0000000000000000";
         public const string Dsm1001 = "ProviderName,DSM,EventId,1001,TimeGenerated,08/01/2026 10:01:00,EventType,2,EventTypeName,Error,OpCode,0,OpCodeName,Info,Name,HOST1,EventRecordId,201,"
-            + "Message,Path failover on Disk 4.,EventData,01000000140000000000000000440053004B00310500000000DC5475AFEFDE08010000000C00000000000000020001771000010000006400020000000C00000000000000030001772000020000003200,"
-            + "MajorFunctionCode,N/A,RetryCount,2,TotalBaseComponentLength,80,NumberBaseComponents,3,ErrorCode,N/A,UniqueErrorValue,00001000,FinalStatus,C0000001,SequenceNumber,2A,"
-            + "DeviceName,DSK1,Lun,5,ArrivalTime,08/01/26 09:30:00.0000000,PathId,77010002,TargetPort,0010,State,01,Weight,100,>>>ERROR: ComponentNotFound(2;12) <<<,";
+            + "Message,Path failover on Disk 4.,EventData,010000001400000000000000440053004B0031000500000000DC5475AFEFDE08010000000C00000000000000020001771000010000006400"
+            + "020000000C00000000000000030001772000020000003200010000000600000000000000020000005000,"
+            + "MajorFunctionCode,N/A,RetryCount,2,TotalBaseComponentLength,98,NumberBaseComponents,4,ErrorCode,N/A,UniqueErrorValue,00001000,FinalStatus,C0000001,SequenceNumber,2A,"
+            + "DeviceName,DSK1,Lun,5,ArrivalTime,08/01/26 09:30:00.0000000,PathId,77010002,TargetPort,0010,State,01,Weight,100,>>>ERROR: ComponentNotFound(2;12) <<<,,State,02,Weight,80";
         public const string Dsm1002 = "ProviderName,DSM,EventId,1002,TimeGenerated,08/01/2026 10:02:00,EventType,2,EventTypeName,Error,OpCode,0,OpCodeName,Info,Name,HOST1,EventRecordId,202,"
             + "Message,The DSM logged an error.,EventData,000000000000000000000000850100C0000000000000000000000000010000000600000000000000010000006400,"
             + "MajorFunctionCode,N/A,RetryCount,**ERR(LOGERR)**,TotalBaseComponentLength,**ERR(LOGERR)**,NumberBaseComponents,**ERR(LOGERR)**,ErrorCode,C0000185,UniqueErrorValue,**ERR(LOGERR)**,"
@@ -57,6 +59,25 @@ namespace eventDecoderApp.Tests
 
             Assert.Equal(Querying + "\nDecoding complete.\n", output);
             Assert.Equal(DsmLines, File.ReadAllText(Path.Combine(folder, "out.csv")));
+        }
+
+        /// <summary>
+        /// A System event with no message whose definition names an undefined component, and a
+        /// composite with an undefined sub-component: each is marked, and what follows decodes.
+        /// </summary>
+        [Fact]
+        public void UndefinedComponentsAreMarkedAndTheRestDecodes()
+        {
+            string folder = ProgramRunner.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "base.xml"), File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "BaseComponents.xml"))
+                .Replace("<bc:Name>DSM_STATE</bc:Name>", "<bc:Name>DSM_STATS</bc:Name>"));
+            File.WriteAllText(Path.Combine(folder, "events.xml"), File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "EventComponents.xml"))
+                .Replace("<ec:Message>%1 has no path left.</ec:Message>", "<ec:BaseComponent>MPIO_COUNTERS</ec:BaseComponent>"));
+
+            string output = ProgramRunner.RunIn(folder, "/BaseComponentsXmlFile:base.xml", "/EventComponentsXmlFile:events.xml");
+
+            Assert.Equal(Querying + Mpio17 + "\n" + Mpio23.Replace("\\Device\\MPIODisk1 has no path left.", "") + ",>>>ERROR: ComponentNotFound(1;) <<<,\n"
+                + Dsm1001.Replace("State,01,Weight,100,", ">>>ERROR: ComponentNotFound(1;) <<<,,") + "\n" + Dsm1002 + "\n" + Dsm1099 + "\n\nDecoding complete.\n", output);
         }
 
         [Fact]
