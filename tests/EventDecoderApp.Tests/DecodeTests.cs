@@ -6,8 +6,7 @@ namespace eventDecoderApp.Tests
     /// <summary>
     /// Jobs 4, 5, 6, 11 and 12: decoding the sample logs with the shipped definition files, with
     /// named files, into an output file, and the errors of undefined components, missing files
-    /// and bad logs. The
-    /// expected values are worked out by hand from the hex in stubs/logs.
+    /// and bad logs. The expected values are worked out by hand from the hex in stubs/logs.
     /// </summary>
     public class DecodeTests
     {
