@@ -97,7 +97,7 @@ namespace eventDecoderApp
                 BaseComponent newBaseComp = new BaseComponent();
                 // Placeholder object only; a bc:Type node replaces it before any field or
                 // sub-component is attached, and it is never stored in the dictionary.
-                newBaseComp.ComponentId = String.Copy("DUMMY");
+                newBaseComp.ComponentId = "DUMMY";
                 // A non-success status stops the load, but earlier types stay registered.
                 EDStatus status = ParseBCNode(childNode, ref newBaseComp);
                 if (status != EDStatus.Success)

@@ -61,7 +61,7 @@ namespace eventDecoderApp
                 EventComponent newEventComp = new EventComponent();
                 // Placeholder that an ec:Event node replaces; children met before any ec:Event
                 // attach to this object and are discarded.
-                newEventComp.EventId = String.Copy("DUMMY");
+                newEventComp.EventId = "DUMMY";
                 EDStatus status = ParseECNode(childNode, ref newEventComp);
                 if (status != EDStatus.Success)
                 {
