@@ -232,7 +232,7 @@ namespace eventDecoderApp
                     // The child's status is ignored here, so a bad nested bc:Type is traced and
                     // the walk goes on. Only a failure at the node passed from
                     // LoadBaseComponentTypes reaches the caller.
-                    ParseBCNode((XmlNode)Node.ChildNodes[i], ref newBaseComp);
+                    ParseBCNode(Node.ChildNodes[i], ref newBaseComp);
                 }
             }
             m_TraceSource.TraceEvent(TraceEventType.Verbose, 0, "ParseBCNode: End");

@@ -197,7 +197,7 @@ namespace eventDecoderApp
                     m_TraceSource.TraceEvent(TraceEventType.Information, 0, "ParseECNode: CallAgain {0}", newEventComp);
                     // Unlike the base component walk, a failing child stops the parse and its
                     // status goes up to LoadEventComponentTypes.
-                    EDStatus status = ParseECNode((XmlNode)Node.ChildNodes[i], ref newEventComp);
+                    EDStatus status = ParseECNode(Node.ChildNodes[i], ref newEventComp);
                     if (status != EDStatus.Success)
                     {
                         return status;

@@ -678,11 +678,9 @@ namespace eventDecoderApp
         /// </summary>
         private void GetComponentVersionAndLength(string EvtLogData, out string Version, out string Length)
         {
-            string Result = FormatData(EvtLogData.Substring(m_EvtDataOffset, 8), 2, "Word", "Decimal");
-            Version = Result;
+            Version = FormatData(EvtLogData.Substring(m_EvtDataOffset, 8), 2, "Word", "Decimal");
             m_EvtDataOffset += 8;
-            Result = FormatData(EvtLogData.Substring(m_EvtDataOffset, 8), 2, "Word", "Decimal");
-            Length = Result;
+            Length = FormatData(EvtLogData.Substring(m_EvtDataOffset, 8), 2, "Word", "Decimal");
             m_EvtDataOffset += 16;
         }
 
@@ -696,7 +694,6 @@ namespace eventDecoderApp
             string FormattedData = "";
 
             int i = 0;
-            int size = DataLength;
 
 
             switch (DataType)
@@ -706,9 +703,9 @@ namespace eventDecoderApp
 
                 case "Word":
                     int wordSize = 1;
-                    // Example: with size 2, "3412" becomes "1234". A size of 1 produces an empty
-                    // result.
-                    for (; wordSize <= (size / 2); wordSize++)
+                    // Example: with DataLength 2, "3412" becomes "1234". A DataLength of 1
+                    // produces an empty result.
+                    for (; wordSize <= (DataLength / 2); wordSize++)
                     {
                         string FieldWord = FieldData.Substring(i, 4);
                         int iByte = 2;
@@ -724,7 +721,7 @@ namespace eventDecoderApp
 
                 case "DWord":
                     int dwordSize = 1;
-                    for (; dwordSize <= (size / 4); dwordSize++)
+                    for (; dwordSize <= (DataLength / 4); dwordSize++)
                     {
                         string FieldDWord = FieldData.Substring(i, 8);
                         int iByte = 6;
@@ -740,7 +737,7 @@ namespace eventDecoderApp
 
                 case "QWord":
                     int qwordSize = 1;
-                    for (; qwordSize <= (size / 8); qwordSize++)
+                    for (; qwordSize <= (DataLength / 8); qwordSize++)
                     {
                         string FieldQWord = FieldData.Substring(i, 16);
                         int iByte = 14;
@@ -755,7 +752,7 @@ namespace eventDecoderApp
                     break;
 
                 case "Char":
-                    string FieldChars = FieldData.Substring(i, size * 2);
+                    string FieldChars = FieldData.Substring(i, DataLength * 2);
                     int iChar = 0;
                     while (iChar < FieldChars.Length)
                     {
@@ -766,7 +763,7 @@ namespace eventDecoderApp
 
 
                 case "WString":
-                    string FieldWChars = FieldData.Substring(i, size * 2);
+                    string FieldWChars = FieldData.Substring(i, DataLength * 2);
 
                     int iWChar = 0;
                     while (iWChar < FieldWChars.Length)
