@@ -42,7 +42,7 @@ namespace eventDecoderApp
         /// </summary>
         public EDStatus BuildEventLogQuery(XmlDocument Document)
         {
-            // Process the Logs2Decode.xml file contents
+            // Process the LogsToDecode.xml file contents
             System.Collections.IEnumerator NodesEnumerator = Document.GetEnumerator();
 
             eventLogQuery.Add("<QueryList>");
