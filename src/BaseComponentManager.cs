@@ -90,10 +90,10 @@ namespace eventDecoderApp
         {
             // Walks only the document's top-level nodes; ParseBCNode recurses into each one, so
             // every bc:Type below is reached.
-            System.Collections.IEnumerator xmlRootNode = Document.GetEnumerator();
-            while (xmlRootNode.MoveNext())
+            System.Collections.IEnumerator nodesEnumerator = Document.GetEnumerator();
+            while (nodesEnumerator.MoveNext())
             {
-                XmlNode childNode = (XmlNode)xmlRootNode.Current;
+                XmlNode childNode = (XmlNode)nodesEnumerator.Current;
                 BaseComponent newBaseComp = new BaseComponent();
                 // Placeholder object only; a bc:Type node replaces it before any field or
                 // sub-component is attached, and it is never stored in the dictionary.
@@ -144,10 +144,10 @@ namespace eventDecoderApp
                     Formatter.WriteToOutput(tempString);
                 }
 
-                foreach (BCSubComponent newComp2 in newComp.m_ComponentList)
+                foreach (BCSubComponent subComp in newComp.m_ComponentList)
                 {
                     tempString = string.Format("\tComponent({0};{1})",
-                        newComp2.Name, newComp2.Version);
+                        subComp.Name, subComp.Version);
                     Formatter.WriteToOutput(tempString);
                 }
             }
@@ -328,7 +328,7 @@ namespace eventDecoderApp
         public void NewBCField(XmlNode Node, ref BaseComponent BaseComp)
         {
             m_TraceSource.TraceEvent(TraceEventType.Verbose, 0, "NewBCField: Begin");
-            BCField newEvt = new BCField();
+            BCField newField = new BCField();
             XmlAttributeCollection toBeCheckedAttributes = Node.Attributes;
             if (toBeCheckedAttributes == null)
             {
@@ -343,7 +343,7 @@ namespace eventDecoderApp
                 m_TraceSource.TraceEvent(TraceEventType.Error, 0, "NewBCField: AttributeNotFound");
                 return;
             }
-            newEvt.DataType = foundAttr.Value;
+            newField.DataType = foundAttr.Value;
 
             foundAttr = (XmlAttribute)toBeCheckedAttributes.GetNamedItem("DisplayType");
             if (foundAttr == null)
@@ -351,12 +351,12 @@ namespace eventDecoderApp
                 m_TraceSource.TraceEvent(TraceEventType.Error, 0, "NewBCField: AttributeNotFound");
                 return;
             }
-            newEvt.DisplayType = foundAttr.Value;
+            newField.DisplayType = foundAttr.Value;
 
             m_TraceSource.TraceEvent(TraceEventType.Information, 0, "NewBCField: {0}-{1}",
-                newEvt.DataType, newEvt.DisplayType);
+                newField.DataType, newField.DisplayType);
 
-            BaseComp.m_FieldList.Add(newEvt);
+            BaseComp.m_FieldList.Add(newField);
 
             m_TraceSource.TraceEvent(TraceEventType.Verbose, 0, "NewBCField: End");
         }

@@ -54,10 +54,10 @@ namespace eventDecoderApp
 
         public EDStatus LoadEventComponentTypes(XmlDocument Document)
         {
-            System.Collections.IEnumerator xmlRootNode = Document.GetEnumerator();
-            while (xmlRootNode.MoveNext())
+            System.Collections.IEnumerator nodesEnumerator = Document.GetEnumerator();
+            while (nodesEnumerator.MoveNext())
             {
-                XmlNode childNode = (XmlNode)xmlRootNode.Current;
+                XmlNode childNode = (XmlNode)nodesEnumerator.Current;
                 EventComponent newEventComp = new EventComponent();
                 // Placeholder that an ec:Event node replaces; children met before any ec:Event
                 // attach to this object and are discarded.

@@ -300,19 +300,19 @@ namespace eventDecoderApp
                 EventLogReader logReader = new EventLogReader(eventsQuery);
                 Console.WriteLine("Querying Complete.");
 
-                int oper_count = 0;
+                int eventCount = 0;
  
                 for (EventRecord ev = logReader.ReadEvent(); ev != null; ev = logReader.ReadEvent())
                 {  
-                    oper_count++;
+                    eventCount++;
                     EventProperty entry = null;
                     // The builder is reused for every event, so it must be cleared before each new
                     // line is built.
                     m_FormattedEventLog.Clear();
 
-                    if (oper_count % 1000 == 0)
+                    if (eventCount % 1000 == 0)
                     {
-                        Console.Write("\r {0} Events decoded...", oper_count);
+                        Console.Write("\r {0} Events decoded...", eventCount);
                     }
 
                     // Get the log name for the event entry
@@ -553,8 +553,8 @@ namespace eventDecoderApp
                                     // Skips an unknown component using its stated length in
                                     // bytes, two hex characters each. A System event's components
                                     // state no length, so nothing is skipped there.
-                                    Int32 fromBase = String.IsNullOrEmpty(bcLength) ? 0 : Convert.ToInt32(bcLength, 10);
-                                    m_EvtDataOffset += fromBase * 2;
+                                    Int32 componentLength = String.IsNullOrEmpty(bcLength) ? 0 : Convert.ToInt32(bcLength, 10);
+                                    m_EvtDataOffset += componentLength * 2;
                                     continue;
                                 }
                                 else if (bc.SubType == BCSubType.BCField)
