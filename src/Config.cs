@@ -18,9 +18,9 @@ namespace eventDecoderApp
         public bool HaveLogs2DecodeXml;
 
         /// <summary>
-        /// Full path of the running assembly, not just its name.
+        /// Full path of the running assembly.
         /// </summary>
-        public string ApplicationName = System.Reflection.Assembly.GetExecutingAssembly().Location;
+        public string ApplicationPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
         public string EventXmlFilename = "EventComponents.xml";
         public string BaseXmlFilename = "BaseComponents.xml";
         public string Logs2DecodeXmlFilename = "LogsToDecode.xml";
